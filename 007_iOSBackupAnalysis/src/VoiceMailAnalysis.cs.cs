@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Runtime.ExceptionServices;
+using TS.Foundation;
+using TS.Foundation.Data;
+using TS.Foundation.Data.Restore;
+using TS.Foundation.Data.VoiceMail;
+
+public class VoiceMailAnalysis : SqliteAnalysis
+{
+	protected ContactAnalysis m_contactAnalysis;
+
+	public VoiceMailAnalysis()
+		: base()
+	{
+		bool flag = false;
+		try
+		{
+			m_analysisType = RestoreOptionType.RO_VoiceMail;
+			m_dbAnalyse.Add("select ROWID, date as datetime, duration, sender from voicemail order by date");
+			// This counts distinct senders, not rows, so the total can be less than the number of
+			// voicemails.
+			m_calcCount.Add("select count(distinct(sender)) from voicemail");
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				base.Dispose(true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Also stops the inner contact parse, which may be running when cancel is called.
+	/// </summary>
+	public override void CancelAnalysis()
+	{
+		m_stopThread = true;
+		ContactAnalysis contactAnalysis = m_contactAnalysis;
+		if (contactAnalysis != null)
+		{
+			contactAnalysis.CancelAnalysis();
+		}
+	}
+
+	protected override void AnalysisPrepare()
+	{
+		m_links.Clear();
+		List<string> extfiles = m_extfiles;
+		if (extfiles != null && extfiles.Count > 0)
+		{
+			ContactAnalysis contactAnalysis = new ContactAnalysis();
+			m_contactAnalysis = contactAnalysis;
+			// Contacts are parsed at once, before any voicemail rows are read.
+			contactAnalysis.SynParseData(m_extfiles, null, null);
+		}
+	}
+
+	/// <summary>
+	/// Items are reported only at the end, each numbered from 1 against the final count.
+	/// </summary>
+	protected override void AnalysisDone()
+	{
+		if (m_callback != null)
+		{
+			for (int i = 0; i < m_datas.Count; i++)
+			{
+				int num = i + 1;
+				m_callback.OnReceive(m_analysisType, m_datas[i], (uint)num, (uint)m_datas.Count);
+			}
+		}
+	}
+}
