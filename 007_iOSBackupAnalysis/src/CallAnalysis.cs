@@ -3,7 +3,6 @@ using System.Linq;
 using TS.Foundation.Data.Restore;
 using TS.Common;
 using TS.Foundation.Data.Contact;
-using System.Windows.Forms;
 
 /// <summary>
 /// Reads call history; extra files, when given, hold the contacts database used to pair numbers

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
 using System.Data;
-using System.Windows.Forms;
 
 using TS.Foundation.Data.Restore;
 using TS.Foundation.Data.Message;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Data.SQLite;
-using System.Windows.Forms;
 
 using TS.Common;
 using TS.Foundation.Data;

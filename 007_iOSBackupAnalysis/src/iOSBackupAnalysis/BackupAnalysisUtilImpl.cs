@@ -224,7 +224,7 @@ namespace iOSBackupAnalysis {
                 {
                     // A trailing separator is added so the path ends the same way for every
                     // caller.
-                    m_strBackupPath += '\\';
+                    m_strBackupPath += Path.DirectorySeparatorChar;
                 }
                 var plistAnalysis = new BackupInfoAnalysis();
                 if (plistAnalysis.Parse(m_strBackupPath))

@@ -231,9 +231,8 @@ namespace iOSBackupAnalysis
                 if (sdbFile.IndexOf("Manifest") == -1)
                 {
                     fullpath = fullInfo.DirectoryName;
-                    // The directory name has no trailing separator, so this looks for a file
-                    // literally named "<folder>info.plist".
-                    if (File.Exists(fullpath + "info.plist"))
+                    // Info.plist beside the database marks the flat layout.
+                    if (File.Exists(Path.Combine(fullpath, "Info.plist")))
                     {
                         m_isInSubFolder = false;
                         m_backupPath = fullpath;
@@ -243,7 +242,7 @@ namespace iOSBackupAnalysis
                         // Removes the last two characters, e.g. the two-character hash folder, to
                         // reach the parent.
                         var base2Path = fullpath.Substring(0, fullpath.Length - 2);
-                        if (File.Exists(base2Path + "info.plist"))
+                        if (File.Exists(base2Path + "Info.plist"))
                         {
                             m_isInSubFolder = true;
                             m_backupPath = base2Path;

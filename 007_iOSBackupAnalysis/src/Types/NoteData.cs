@@ -1,0 +1,3 @@
+namespace TS.Foundation.Data.Note
+{
+}
