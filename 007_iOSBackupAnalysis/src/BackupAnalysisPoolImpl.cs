@@ -134,6 +134,8 @@ public partial class BackupAnalysisPoolImpl : IBackupAnalysisPool, IBackupAnalys
         // complete in the overall figure.
         m_allProgress[type] = 1; 
         m_analysisDoneCount += 1;
+        // Compared inside the lock, so exactly one ending category sees the final count.
+        bool allDone = m_analysisDoneCount == m_allProgress.Count;
         Monitor.Exit(m_allProgress);
 
         if (null != m_callback)
@@ -141,9 +143,7 @@ public partial class BackupAnalysisPoolImpl : IBackupAnalysisPool, IBackupAnalys
             m_callback.OnEnd(type);
         }
 
-        // Read outside the lock, so two threads ending together may both see the final count, or
-        // neither may.
-        if (m_analysisDoneCount == m_allProgress.Count)
+        if (allDone)
         {
             // 所有分析结束
             if (null != m_callback)
