@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Serialization;
+using iOSBackupAnalysis;
+using TS.Foundation.Data.Bookmark;
+using TS.Foundation.Data.Contact;
+using TS.Foundation.Data.Media;
+using TS.Foundation.Data.Photo;
+using TS.Foundation.Data.Restore;
+
+public class BackupAnalysisTests
+{
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BackupInfoIsReadFromBothPlists(bool binaryManifest)
+    {
+        using var backup = new TestBackup(binaryManifest: binaryManifest);
+        var info = new BackupInfoAnalysis();
+
+        Assert.True(info.Parse(backup.Root));
+        Assert.Equal(Path.GetFileName(backup.Root), info.GetName());
+        Assert.Equal("10.0", info.GetVersion());
+        Assert.Equal("Test iPhone", info.GetDisplay());
+        Assert.Equal("+1 555 0100", info.GetPhone());
+        Assert.Equal("iPhone10,3", info.GetProductType());
+        Assert.Equal("12.1", info.GetProductVersion());
+        Assert.Equal("SERIAL0001", info.GetSerial());
+        Assert.Equal(new DateTime(2020, 5, 1, 12, 0, 0, DateTimeKind.Utc), info.GetDate().ToUniversalTime());
+        Assert.False(info.IsEncrypted());
+    }
+
+    [Fact]
+    public void BackupWithoutManifestIsNotParsed()
+    {
+        using var backup = new TestBackup();
+        File.Delete(Path.Combine(backup.Root, "Manifest.plist"));
+
+        var info = new BackupInfoAnalysis();
+        Assert.False(info.Parse(backup.Root));
+        Assert.Equal("12.1", info.GetProductVersion());
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void SafariBookmarksCarryTheirFolderAsLocation(bool subFolders)
+    {
+        using var backup = new TestBackup(subFolders);
+        TestBackup.Sql(backup.DeviceFile("HomeDomain", "Library/Safari/Bookmarks.db"),
+            "create table bookmarks (id integer primary key, dav_generation int, title text, parent int, url text, num_children int)",
+            "insert into bookmarks values (1, 0, 'Work', 0, '', 2)",
+            "insert into bookmarks values (2, 0, 'Docs', 1, 'https://docs.example', 0)",
+            "insert into bookmarks values (3, 0, 'Home', 0, 'https://home.example', 0)");
+
+        var recorder = backup.RunPool(RestoreOptionType.Bookmark);
+
+        var bookmarks = recorder.ItemsOf<BookmarkInfoWrapper>().ToDictionary(b => b.Name);
+        Assert.Equal(2, bookmarks.Count);
+        Assert.Equal("https://docs.example", bookmarks["Docs"].Url);
+        Assert.Equal("Work", bookmarks["Docs"].Location);
+        Assert.Equal("Root", bookmarks["Home"].Location);
+    }
+
+    [Fact]
+    public void PhotoAlbumsHoldThePhotosFoundInTheBackup()
+    {
+        using var backup = new TestBackup(subFolders: true);
+        TestBackup.Sql(backup.DeviceFile("CameraRollDomain", "Media/PhotoData/Photos.sqlite"),
+            // The assets-to-albums join table must be the database's first table.
+            "create table Z_26ASSETS (Z_26ALBUMS int, Z_3ASSETS int, Z_FOK_3ASSETS int)",
+            "create table ZGENERICALBUM (Z_PK integer primary key, ZTITLE text, ZUUID text, ZKIND int)",
+            "create table ZGENERICASSET (Z_PK integer primary key, ZDIRECTORY text, ZFILENAME text, ZSORTTOKEN real, ZSAVEDASSETTYPE int, ZKINDSUBTYPE int, ZKIND int, ZTRASHEDDATE real, ZFAVORITE int, ZDURATION real)",
+            "insert into ZGENERICALBUM values (7, 'Trip', 'UUID-TRIP', 2)",
+            "insert into Z_26ASSETS values (7, 1, 1)",
+            "insert into ZGENERICASSET values (1, 'DCIM/100APPLE', 'IMG_0001.JPG', 600000000, 3, 0, 0, 0, 0, 0)",
+            "insert into ZGENERICASSET values (2, 'DCIM/100APPLE', 'IMG_0002.MOV', 600000100, 0, 0, 1, 0, 1, 4.5)",
+            "insert into ZGENERICASSET values (3, 'DCIM/100APPLE', 'IMG_0003.JPG', 600000200, 3, 0, 0, 0, 0, 0)");
+        backup.AddDeviceFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG");
+        backup.AddDeviceFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0002.MOV");
+
+        var albums = backup.RunPool(RestoreOptionType.Photo).ItemsOf<PhotoAlbum>().ToDictionary(a => a.AlbumName);
+
+        Assert.Equal(new[] { "Camera Roll", "Favorites", "Trip" }, albums.Keys.OrderBy(k => k));
+        Assert.Equal("IMG_0001.JPG", Assert.Single(albums["Trip"].Photos).Title);
+        Assert.Equal(PhotoAlbumType.Custom, albums["Trip"].AlbumType);
+        var video = Assert.Single(albums["Camera Roll"].Photos);
+        Assert.Equal(UniformType.Video, video.UniformType);
+        Assert.Equal(978307200L + 600000100L, video.DateCreated);
+        Assert.Same(video, Assert.Single(albums["Favorites"].Photos));
+    }
+
+    [Fact]
+    public void CustomizedBackupIsReadFromItsOwnFiles()
+    {
+        using var backup = new TestBackup();
+        WriteXml(Path.Combine(backup.Root, "Contacts", "Contacts.xml"), new List<ContactInfoWrapper>
+        {
+            new ContactInfoWrapper { FirstName = "Ann", PhoneNumbers = new List<PhoneNumberInfoWrapper> { new PhoneNumberInfoWrapper { Number = "5550100", Type = "Mobile" } } },
+        });
+        WriteXml(Path.Combine(backup.Root, "Bookmarks", "Bookmarks.xml"), new List<BookmarkInfoWrapper>
+        {
+            new BookmarkInfoWrapper { Name = "News", IsFolder = true, Key = "f1", Parent = "" },
+            new BookmarkInfoWrapper { Name = "Paper", Url = "https://paper.example", Key = "b1", Parent = "f1" },
+        });
+        TestBackup.Sql(Path.Combine(backup.Root, "ts_photo.db"),
+            "create table AlbumInfo (ID int, Title text, UUID text, Type int)",
+            "create table AlbumAsset (AlbumUUID text, PhotoID int)",
+            "create table PhotoInfo (ID int, Filename text, Title text, Size int, PhotoType int, AlbumTypes int, Datetime int, UniformType int, Duration real)",
+            "insert into AlbumInfo values (1, 'Holiday', 'U1', 5)",
+            "insert into AlbumAsset values ('U1', 10)",
+            "insert into PhotoInfo values (10, 'p10.jpg', 'Beach', 3, 0, 5, 0, 0, 0)");
+        File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(backup.Root, "Photos")).FullName, "p10.jpg"), new byte[3]);
+        foreach (var (db, folder) in new[] { ("ts_music.db", "Music"), ("ts_video.db", "Videos") })
+        {
+            TestBackup.Sql(Path.Combine(backup.Root, db),
+                "create table PlayListInfo (ID int, Title text, IndexValue int, Total int)",
+                "create table PlayListAsset (MediaID int, PlayListID int)",
+                "create table mediaInfo (ID int, Filename text, Title text, Size int, Duration real, Album text, Artist text, MediaType int, FileExtendName text)",
+                "insert into PlayListInfo values (4, 'List " + folder + "', 0, 1)",
+                "insert into PlayListAsset values (9, 4)",
+                "insert into mediaInfo values (9, 'm9', 'Song', 10, 61.5, 'Album', 'Artist', 0, 'mp3')");
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(backup.Root, folder)).FullName, "m9"), new byte[10]);
+        }
+
+        var recorder = backup.RunPool(RestoreOptionType.AddrBook, RestoreOptionType.Bookmark, RestoreOptionType.Photo, RestoreOptionType.Music, RestoreOptionType.Video);
+
+        var contact = Assert.Single(recorder.ItemsOf<ContactInfoWrapper>());
+        Assert.Equal("Mobile", contact.PhoneNumbers[0].Label);
+        Assert.Equal("News", Assert.Single(recorder.ItemsOf<BookmarkInfoWrapper>()).Location);
+        Assert.Equal("Beach", Assert.Single(Assert.Single(recorder.ItemsOf<PhotoAlbum>()).Photos).Title);
+        var playlists = recorder.ItemsOf<DeviceMediaPlaylist>().OrderBy(p => p.Name).ToList();
+        Assert.Equal(new[] { "List Music", "List Videos" }, playlists.Select(p => p.Name));
+        Assert.All(playlists, p => Assert.Equal("Song", Assert.Single(p.Medias).Title));
+    }
+
+    [Fact]
+    public void FileIndexDecodersReportEveryDomainAndPath()
+    {
+        using var backup = new TestBackup();
+        var manifestDb = TestBackup.Sql(Path.Combine(backup.Root, "Manifest.db"),
+            "create table Files (fileID text, domain text, relativePath text, flags int, file blob)",
+            "insert into Files values ('a', 'HomeDomain', 'Library/SMS/sms.db', 1, null)",
+            "insert into Files values ('b', 'AppDomain-com.example', 'Documents/a.pdf', 1, null)",
+            "insert into Files values ('c', 'HomeDomain', 'Library', 2, null)");
+        var mbdb = Path.Combine(backup.Root, "Manifest.mbdb");
+        File.WriteAllBytes(mbdb, Mbdb(("HomeDomain", "Library/SMS/sms.db"), ("AppDomain-com.example", "Documents/a.pdf")));
+
+        var sqliteDecoder = mbdbFactory.CreateMbdbDecode(manifestDb);
+        var binaryDecoder = mbdbFactory.CreateMbdbDecode(mbdb);
+
+        Assert.IsType<mbdbcodecSqlite>(sqliteDecoder);
+        Assert.IsType<mbdbcodec>(binaryDecoder);
+        var expected = new[] { "HomeDomain-Library/SMS/sms.db", "AppDomain-com.example-Documents/a.pdf" };
+        Assert.Equal(expected, Decode(sqliteDecoder, manifestDb));
+        Assert.Equal(expected, Decode(binaryDecoder, mbdb));
+    }
+
+    [Fact]
+    public void PoolReportsEachCategoryAndEndsOnce()
+    {
+        using var backup = new TestBackup();
+        TestBackup.Sql(backup.DeviceFile("HomeDomain", "Library/Safari/Bookmarks.db"),
+            "create table bookmarks (id integer primary key, title text, parent int, url text, num_children int, dav_generation int)",
+            "insert into bookmarks values (1, 'A', 0, 'https://a.example', 0, 0)",
+            "insert into bookmarks values (2, 'B', 0, 'https://b.example', 0, 0)");
+
+        var recorder = backup.RunPool(RestoreOptionType.Bookmark, RestoreOptionType.Calendar);
+
+        Assert.Equal(1, recorder.AllDoneCount);
+        foreach (var type in new[] { RestoreOptionType.Bookmark, RestoreOptionType.Calendar })
+        {
+            Assert.True(recorder.Events.IndexOf("begin " + type) < recorder.Events.IndexOf("end " + type));
+        }
+        Assert.Equal(2, recorder.Events.Count(e => e == "receive " + RestoreOptionType.Bookmark));
+        Assert.Equal(1.0, recorder.Progress.Max(), 3);
+        Assert.Throws<Exception>(() => new BackupAnalysisPoolImpl().AsynParseData(backup.Root,
+            new[] { RestoreOptionType.Bookmark, RestoreOptionType.RO_Safari }, new PoolRecorder()));
+    }
+
+    private static void WriteXml<T>(string path, List<T> list)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using var stream = File.Create(path);
+        new XmlSerializer(typeof(List<T>)).Serialize(stream, list);
+    }
+
+    private static List<string> Decode(IDecodeMbdb decoder, string file)
+    {
+        var callback = new IndexCollector();
+        decoder.decode(file, callback);
+        return callback.Entries;
+    }
+
+    /// <summary>
+    /// A Manifest.mbdb: a 6-byte header, then per file five length-prefixed strings, a 40-byte block
+    /// whose last byte counts the property pairs that follow.
+    /// </summary>
+    private static byte[] Mbdb(params (string domain, string path)[] files)
+    {
+        var bytes = new List<byte>(Encoding.ASCII.GetBytes("mbdb"));
+        bytes.AddRange(new byte[] { 5, 0 });
+        foreach (var (domain, path) in files)
+        {
+            foreach (var text in new[] { domain, path, null, null, null })
+            {
+                if (null == text)
+                {
+                    bytes.AddRange(new byte[] { 0xFF, 0xFF });
+                    continue;
+                }
+                var data = Encoding.UTF8.GetBytes(text);
+                bytes.Add((byte)(data.Length >> 8));
+                bytes.Add((byte)data.Length);
+                bytes.AddRange(data);
+            }
+            var block = new byte[40];
+            block[39] = 1;
+            bytes.AddRange(block);
+            bytes.AddRange(new byte[] { 0, 1, (byte)'k', 0, 1, (byte)'v' });
+        }
+        return bytes.ToArray();
+    }
+
+    private class IndexCollector : IMbdbDecodeCallback
+    {
+        public readonly List<string> Entries = new List<string>();
+
+        public int OnMbdbDecode(ulong process, ulong total, string domain, string path)
+        {
+            Entries.Add(domain + "-" + path);
+            return 0;
+        }
+    }
+}
