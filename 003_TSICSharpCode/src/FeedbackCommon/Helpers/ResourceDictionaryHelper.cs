@@ -106,7 +106,7 @@ namespace FeedbackCommon.Helpers
         /// 设置存放日志的接口
         /// </summary>
         /// <param name="logger"> 日志</param>
-        static public void InitLogger(CYSAREX.Base.ILogBase logger)
+        static public void InitLogger(TS.Base.ILogBase logger)
         {
             LogHelper.InitLogger(logger);
         }

@@ -15,6 +15,9 @@ namespace FeedbackCommon.Views
         {
             InitializeComponent();
             ResourceDictionaryHelper.SetFontFamilyForWindow(this);
+            RootBorder.CornerRadius = ResourceDictionaryHelper.WindowCorner;
+            RootBorder.BorderBrush = ResourceDictionaryHelper.WindowBorderBrush;
+            RootBorder.Effect = ResourceDictionaryHelper.WindowShadow;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
