@@ -34,5 +34,13 @@ namespace UpdateShared.Model
 
         [JsonProperty("button_shape")]
         public string ButtonShape { get; set; }
+
+        // 更新服务器地址 (the update server AutoUpdateManager asks)
+        [JsonProperty("update_server")]
+        public string UpdateServer { get; set; }
+
+        // 已安装的版本 (the installed version an update is compared with)
+        [JsonProperty("current_version")]
+        public string CurrentVersion { get; set; }
     }
 }
