@@ -168,7 +168,10 @@ public class BackupAnalysisTests
             "insert into bookmarks values (1, 'A', 0, 'https://a.example', 0, 0)",
             "insert into bookmarks values (2, 'B', 0, 'https://b.example', 0, 0)");
 
-        var recorder = backup.RunPool(RestoreOptionType.Bookmark, RestoreOptionType.Calendar);
+        var pool = new BackupAnalysisPoolImpl();
+        var recorder = new PoolRecorder();
+        pool.AsynParseData(backup.Root, new[] { RestoreOptionType.Bookmark, RestoreOptionType.Calendar }, recorder);
+        Assert.True(recorder.Done.Wait(TimeSpan.FromSeconds(60)));
 
         Assert.Equal(1, recorder.AllDoneCount);
         foreach (var type in new[] { RestoreOptionType.Bookmark, RestoreOptionType.Calendar })
@@ -176,7 +179,8 @@ public class BackupAnalysisTests
             Assert.True(recorder.Events.IndexOf("begin " + type) < recorder.Events.IndexOf("end " + type));
         }
         Assert.Equal(2, recorder.Events.Count(e => e == "receive " + RestoreOptionType.Bookmark));
-        Assert.Equal(1.0, recorder.Progress.Max(), 3);
+        Assert.All(recorder.Progress, p => Assert.InRange(p, 0.0, 1.0));
+        Assert.Equal(1.0, pool.GetAllProgress(), 3);
         Assert.Throws<Exception>(() => new BackupAnalysisPoolImpl().AsynParseData(backup.Root,
             new[] { RestoreOptionType.Bookmark, RestoreOptionType.RO_Safari }, new PoolRecorder()));
     }
