@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Data.SQLite;
 
 using TS.Foundation.Data.Restore;
 using TS.Common;
@@ -50,5 +53,78 @@ public class CallAnalysis : SqliteAnalysis
 			// Runs the contact pass to completion before call records are read.
 			m_contactAnalysis.SynParseData(m_extfiles, null, null);
 		}
+	}
+
+	/// <summary>
+	/// One item per call, reported at once with its position among the calls read so far.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (m_stopThread)
+			{
+				m_isParsed = false;
+				break;
+			}
+			CallInfoWrapper call = new CallInfoWrapper();
+			for (int i = 0; i < reader.FieldCount; i++)
+			{
+				String name = reader.GetName(i);
+				String text = reader.GetValue(i).ToString();
+				if (text == null || text.Length == 0)
+				{
+					continue;
+				}
+
+				if ("datetime" == name)
+				{
+					// ZDATE is a real number, so the Unix seconds may carry a fraction.
+					double seconds = 0;
+					double.TryParse(text, out seconds);
+					call.Date = DateTimeOffset.FromUnixTimeSeconds((long)seconds).UtcDateTime;
+				}
+				else if ("address" == name)
+				{
+					call.Number = text;
+					if (m_contactAnalysis != null)
+					{
+						List<String> names = m_contactAnalysis.pairContactNames(text);
+						if (names != null && names.Count != 0)
+						{
+							call.Name = names[0];
+						}
+					}
+				}
+				else if ("flags" == name)
+				{
+					// ZORIGINATED is 1 for an outgoing call; the old table's flags are 4 for an
+					// incoming and 5 for an outgoing call, so the lowest bit tells both apart.
+					int flags = 0;
+					int.TryParse(text, out flags);
+					call.IsOutgoing = (flags & 1) == 1;
+				}
+				else if ("duration" == name)
+				{
+					double duration = 0;
+					double.TryParse(text, out duration);
+					call.Duration = (long)duration;
+				}
+				else if ("ZLOCAL_ADDRESS" == name)
+				{
+					call.LocalAddress = text;
+				}
+			}
+			m_datas.Add(call);
+			if (m_callback != null)
+			{
+				m_callback.OnReceive(m_analysisType, call, (uint)m_datas.Count, m_total);
+			}
+		}
+		while (reader.Read());
 	}
 }

@@ -235,6 +235,121 @@ public class ContactAnalysis : SqliteAnalysis
 		}
 	}
 
+	/// <summary>
+	/// Rows of one person (one row per phone number or email) are joined into one contact, in the
+	/// order the persons are first seen. A row without record_id is a person with neither, and is a
+	/// contact of its own.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		Dictionary<String, ContactInfoWrapper> persons = new Dictionary<String, ContactInfoWrapper>();
+		if (reader.Read())
+		{
+			do
+			{
+				if (m_stopThread)
+				{
+					m_isParsed = false;
+					break;
+				}
+
+				String recordID = "", value = "", first = "", last = "", middle = "", organization = "", note = "";
+				int label = 0, property = 0;
+				for (int n = 0; n < reader.FieldCount; n++)
+				{
+					String fieldName = reader.GetName(n);
+					String fieldValue = reader.GetValue(n).ToString();
+					if (fieldValue == null || fieldValue.Length == 0)
+					{
+						continue;
+					}
+
+					if ("record_id" == fieldName)
+					{
+						recordID = fieldValue;
+					}
+					else if ("value" == fieldName)
+					{
+						value = fieldValue;
+					}
+					else if ("label" == fieldName)
+					{
+						int.TryParse(fieldValue, out label);
+					}
+					else if ("First" == fieldName)
+					{
+						first = fieldValue;
+					}
+					else if ("Last" == fieldName)
+					{
+						last = fieldValue;
+					}
+					else if ("Middle" == fieldName)
+					{
+						middle = fieldValue;
+					}
+					else if ("property" == fieldName)
+					{
+						int.TryParse(fieldValue, out property);
+					}
+					else if ("Organization" == fieldName)
+					{
+						organization = fieldValue;
+					}
+					else if ("Note" == fieldName)
+					{
+						note = fieldValue;
+					}
+				}
+
+				ContactInfoWrapper info;
+				if (recordID.Length == 0 || !persons.TryGetValue(recordID, out info))
+				{
+					info = new ContactInfoWrapper();
+					info.PhoneNumbers = new List<PhoneNumberInfoWrapper>();
+					info.Emails = new List<EmailInfoWrapper>();
+					if (first.Length != 0) info.FirstName = first;
+					if (last.Length != 0) info.LastName = last;
+					if (middle.Length != 0) info.MiddleName = middle;
+					if (organization.Length != 0) info.Organization = organization;
+					if (note.Length != 0) info.Note = note;
+					int recordNumber;
+					if (int.TryParse(recordID, out recordNumber) && m_headerImage.ContainsKey(recordNumber))
+					{
+						info.Thumbnail = m_headerImage[recordNumber];
+					}
+					if (recordID.Length != 0)
+					{
+						persons.Add(recordID, info);
+					}
+					m_datas.Add(info);
+				}
+
+				if (value.Length != 0)
+				{
+					String labelText = m_labelDic.ContainsKey(label) ? m_labelDic[label] : null;
+					String typeText = m_typeDic.ContainsKey(label) ? m_typeDic[label] : null;
+					if (3 == property)
+					{
+						PhoneNumberInfoWrapper phone = new PhoneNumberInfoWrapper();
+						phone.Number = value;
+						phone.Label = labelText;
+						phone.Type = typeText;
+						info.PhoneNumbers.Add(phone);
+					}
+					else if (4 == property)
+					{
+						EmailInfoWrapper email = new EmailInfoWrapper();
+						email.Email = value;
+						email.Label = labelText;
+						email.Type = typeText;
+						info.Emails.Add(email);
+					}
+				}
+			} while (reader.Read());
+		}
+	}
+
 	protected override void AnalysisDone()
 	{
 		if (m_callback != null)

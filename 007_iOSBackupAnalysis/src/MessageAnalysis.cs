@@ -282,6 +282,108 @@ public class MessageAnalysis : SqliteAnalysis
 	}
 
 	/// <summary>
+	/// Each row is a message of the conversation with its address. flags is 1 for a received
+	/// message in the newer queries (not is_from_me) and 2 in the old message table, where 3 is a
+	/// sent one. A message with attachments gives one content per attachment.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (m_stopThread)
+			{
+				m_isParsed = false;
+				break;
+			}
+
+			String address = "", text = "", localAccount = "";
+			DateTime datetime = DateTime.MinValue;
+			MessageType type = MessageType.Sent;
+			int rowID = 0;
+			bool hasAttachments = false;
+			for (int i = 0; i < reader.FieldCount; i++)
+			{
+				String name = reader.GetName(i);
+				String value = reader.GetValue(i).ToString();
+				if (value == null || value.Length == 0)
+				{
+					continue;
+				}
+
+				if ("datetime" == name)
+				{
+					long seconds = 0;
+					long.TryParse(value, out seconds);
+					datetime = DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime;
+				}
+				else if ("text" == name)
+				{
+					text = value;
+				}
+				else if ("flags" == name)
+				{
+					if ("1" == value || "2" == value)
+					{
+						type = MessageType.Received;
+					}
+				}
+				else if ("address" == name)
+				{
+					address = value;
+				}
+				else if ("ROWID" == name)
+				{
+					int.TryParse(value, out rowID);
+				}
+				else if ("cache_has_attachments" == name)
+				{
+					hasAttachments = "0" != value;
+				}
+				else if ("destination_caller_id" == name)
+				{
+					localAccount = value;
+				}
+			}
+
+			// The name is only looked up for a new conversation, since ProcessMsg keeps the first.
+			String contactName = "";
+			if (m_contactAnalysis != null && !m_links.ContainsKey(address))
+			{
+				List<String> names = m_contactAnalysis.pairContactNames(address);
+				if (names != null && names.Count != 0)
+				{
+					contactName = names[0];
+				}
+			}
+
+			int atcCount = 0;
+			if (hasAttachments && m_messageWrapper != null)
+			{
+				String path;
+				while ((path = m_messageWrapper.GetAtcPath(rowID, atcCount)).Length != 0)
+				{
+					String atcName = m_messageWrapper.GetAtcName(rowID, atcCount);
+					MessageContentType contentType = ExplainMsgType(m_messageWrapper.GetAtcMimeType(rowID, atcCount));
+					if (MessageContentType.ContentTypeApple == contentType || MessageContentType.ContentTypeString == contentType)
+					{
+						contentType = ExplainMsgTypeFromName(atcName);
+					}
+					ProcessMsg(address, localAccount, datetime, text, address, contactName, type, contentType, path, atcName);
+					atcCount++;
+				}
+			}
+			if (0 == atcCount)
+			{
+				ProcessMsg(address, localAccount, datetime, text, address, contactName, type, MessageContentType.ContentTypeString, "", "");
+			}
+		} while (reader.Read());
+	}
+
+	/// <summary>
 	/// sms keys are : location( xxx-xxx-xxx ), datetime, text, flags, address
 	/// </summary>
 	/// <param name="link"></param>

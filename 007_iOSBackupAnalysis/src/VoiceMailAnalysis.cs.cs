@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.IO;
 using System.Runtime.ExceptionServices;
 using TS.Foundation;
 using TS.Foundation.Data;
@@ -72,5 +73,69 @@ public class VoiceMailAnalysis : SqliteAnalysis
 				m_callback.OnReceive(m_analysisType, m_datas[i], (uint)num, (uint)m_datas.Count);
 			}
 		}
+	}
+
+	/// <summary>
+	/// One item per voicemail; its audio is Library/Voicemail/ROWID.amr in HomeDomain.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (m_stopThread)
+			{
+				m_isParsed = false;
+				break;
+			}
+			VoiceMailInfoWrapper voiceMail = new VoiceMailInfoWrapper();
+			for (int i = 0; i < reader.FieldCount; i++)
+			{
+				string name = reader.GetName(i);
+				string text = reader.GetValue(i).ToString();
+				if (text == null || text.Length == 0)
+				{
+					continue;
+				}
+
+				if ("ROWID" == name)
+				{
+					string path = BackupAnalysisUtilImpl.GetFullFileNameInBackup(m_backupPath, BackupAnalysisUtilImpl.DeviceFileName2BackupName("HomeDomain", "Library/Voicemail/" + text + ".amr"));
+					if (File.Exists(path))
+					{
+						voiceMail.Path = path;
+					}
+				}
+				else if ("datetime" == name)
+				{
+					long seconds = 0;
+					long.TryParse(text, out seconds);
+					voiceMail.Date = DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime;
+				}
+				else if ("duration" == name)
+				{
+					long duration = 0;
+					long.TryParse(text, out duration);
+					voiceMail.Duration = duration;
+				}
+				else if ("sender" == name)
+				{
+					voiceMail.Sender = text;
+					if (m_contactAnalysis != null)
+					{
+						List<string> names = m_contactAnalysis.pairContactNames(text);
+						if (names != null && names.Count != 0)
+						{
+							voiceMail.Name = names[0];
+						}
+					}
+				}
+			}
+			m_datas.Add(voiceMail);
+		}
+		while (reader.Read());
 	}
 }

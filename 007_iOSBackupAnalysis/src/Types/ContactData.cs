@@ -11,6 +11,11 @@ namespace TS.Foundation.Data.Contact
         public string LastName { get; set; }
         public List<PhoneNumberInfoWrapper> PhoneNumbers { get; set; }
         public List<EmailInfoWrapper> Emails { get; set; }
+        public string MiddleName { get; set; }
+        public string Organization { get; set; }
+        public string Note { get; set; }
+        /// <summary>The contact's thumbnail image bytes, or null.</summary>
+        public byte[] Thumbnail { get; set; }
     }
 
     public class PhoneNumberInfoWrapper
