@@ -1,3 +1,5 @@
+using System;
+using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
@@ -49,5 +51,84 @@ public class CalendarAnalysis : SqliteAnalysis
 		{
 			base.Dispose(false);
 		}
+	}
+
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (base.m_stopThread)
+			{
+				base.m_isParsed = false;
+				break;
+			}
+			CalendarInfoWrapper calendarInfoWrapper = new CalendarInfoWrapper();
+			int num = 0;
+			if (0 < reader.FieldCount)
+			{
+				do
+				{
+					string name = reader.GetName(num);
+					string text = reader.GetValue(num).ToString();
+					if (text != null && text.Length != 0)
+					{
+						if ("summary" == name)
+						{
+							calendarInfoWrapper.Summary = text;
+						}
+						else if ("location" == name)
+						{
+							calendarInfoWrapper.Location = text;
+						}
+						else if ("description" == name)
+						{
+							calendarInfoWrapper.Description = text;
+						}
+						else if ("start_date" == name)
+						{
+							calendarInfoWrapper.StartDate = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("end_date" == name)
+						{
+							calendarInfoWrapper.EndDate = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("completion_date" == name)
+						{
+							calendarInfoWrapper.CompletionDate = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("start_tz" == name)
+						{
+							calendarInfoWrapper.TimeZone = text;
+						}
+						else if ("all_day" == name)
+						{
+							calendarInfoWrapper.AllDay = "0" != text;
+						}
+						else if ("status" == name)
+						{
+							int status = 0;
+							int.TryParse(text, out status);
+							calendarInfoWrapper.Status = status;
+						}
+						else if ("url" == name)
+						{
+							calendarInfoWrapper.Url = text;
+						}
+					}
+					num++;
+				}
+				while (num < reader.FieldCount);
+			}
+			m_datas.Add(calendarInfoWrapper);
+			if (m_callback != null)
+			{
+				m_callback.OnReceive(m_analysisType, calendarInfoWrapper, (uint)m_datas.Count, m_total);
+			}
+		}
+		while (reader.Read());
 	}
 }

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.IO.Compression;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
+using System.Text;
 using TS.Foundation;
 using TS.Foundation.Data;
 using TS.Foundation.Data.Note;
@@ -309,5 +311,254 @@ public class NotesAnalysis : SqliteAnalysis
 		{
 			base.Dispose(false);
 		}
+	}
+
+	/// <summary>
+	/// One note per row. NoteStore.sqlite rows carry the text in ZDATA (see DecodeNoteData); the
+	/// old notes.sqlite rows carry it in ZCONTENT and are keyed by ZBODY. The data of a
+	/// password-protected note is encrypted and is not decoded.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (base.m_stopThread)
+			{
+				base.m_isParsed = false;
+				break;
+			}
+			NoteInfoWrapper noteInfoWrapper = new NoteInfoWrapper();
+			noteInfoWrapper.Account = m_accountName;
+			byte[] data = null;
+			int num = 0;
+			if (0 < reader.FieldCount)
+			{
+				do
+				{
+					string name = reader.GetName(num);
+					string text = reader.GetValue(num).ToString();
+					if (text != null && text.Length != 0)
+					{
+						if ("id" == name || "ZBODY" == name)
+						{
+							noteInfoWrapper.Id = text;
+						}
+						else if ("ZTITLE" == name)
+						{
+							noteInfoWrapper.Title = text;
+						}
+						else if ("ZCONTENT" == name)
+						{
+							noteInfoWrapper.Content = text;
+						}
+						else if ("datetime" == name)
+						{
+							noteInfoWrapper.ModifyTime = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("creattime" == name)
+						{
+							noteInfoWrapper.CreateTime = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("ZISPASSWORDPROTECTED" == name)
+						{
+							noteInfoWrapper.IsPasswordProtected = "0" != text;
+						}
+						else if ("flag" == name)
+						{
+							noteInfoWrapper.IsDeleted = "0" != text;
+						}
+						else if ("data" == name)
+						{
+							data = reader.GetValue(num) as byte[];
+						}
+					}
+					num++;
+				}
+				while (num < reader.FieldCount);
+			}
+			if (data != null && !noteInfoWrapper.IsPasswordProtected)
+			{
+				noteInfoWrapper.Attachments = new List<NoteAttachmentInfoWrapper>();
+				noteInfoWrapper.Content = DecodeNoteData(data, noteInfoWrapper.Attachments);
+			}
+			m_datas.Add(noteInfoWrapper);
+			if (m_callback != null)
+			{
+				m_callback.OnReceive(m_analysisType, noteInfoWrapper, (uint)m_datas.Count, m_total);
+			}
+		}
+		while (reader.Read());
+	}
+
+	/// <summary>
+	/// ZDATA is gzip-compressed protobuf: the root's field 2 is the document, the document's field 3
+	/// the note, the note's field 2 its text and each field 5 an attribute run; a run's field 12
+	/// (1 identifier, 2 type UTI) marks an attachment, which is added to attachments. Returns the
+	/// text, or null for data that is no gzip stream.
+	/// </summary>
+	protected string DecodeNoteData(byte[] data, List<NoteAttachmentInfoWrapper> attachments)
+	{
+		byte[] array;
+		try
+		{
+			using (GZipStream gZipStream = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+			{
+				using (MemoryStream memoryStream = new MemoryStream())
+				{
+					gZipStream.CopyTo(memoryStream);
+					array = memoryStream.ToArray();
+				}
+			}
+		}
+		catch (InvalidDataException)
+		{
+			return null;
+		}
+		string result = null;
+		foreach (KeyValuePair<int, byte[]> document in ReadProtoFields(array))
+		{
+			if (2 != document.Key)
+			{
+				continue;
+			}
+			foreach (KeyValuePair<int, byte[]> note in ReadProtoFields(document.Value))
+			{
+				if (3 != note.Key)
+				{
+					continue;
+				}
+				foreach (KeyValuePair<int, byte[]> field in ReadProtoFields(note.Value))
+				{
+					if (2 == field.Key)
+					{
+						result = Encoding.UTF8.GetString(field.Value);
+					}
+					else if (5 == field.Key)
+					{
+						foreach (KeyValuePair<int, byte[]> run in ReadProtoFields(field.Value))
+						{
+							if (12 == run.Key)
+							{
+								attachments.Add(GetNoteAttachment(run.Value));
+							}
+						}
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// An attachment named in a note: its file under the account's Media folder when it has one,
+	/// else its preview image, else the summary of a table or similar object.
+	/// </summary>
+	protected NoteAttachmentInfoWrapper GetNoteAttachment(byte[] attachmentInfo)
+	{
+		NoteAttachmentInfoWrapper noteAttachmentInfoWrapper = new NoteAttachmentInfoWrapper();
+		foreach (KeyValuePair<int, byte[]> field in ReadProtoFields(attachmentInfo))
+		{
+			if (1 == field.Key)
+			{
+				noteAttachmentInfoWrapper.Identifier = Encoding.UTF8.GetString(field.Value);
+			}
+			else if (2 == field.Key)
+			{
+				noteAttachmentInfoWrapper.TypeUti = Encoding.UTF8.GetString(field.Value);
+			}
+		}
+		string identifier = noteAttachmentInfoWrapper.Identifier ?? string.Empty;
+		AttachmentInfo attachmentInfo2;
+		string text;
+		if (m_attachmentDictionary.TryGetValue(identifier, out attachmentInfo2) && attachmentInfo2.AttachmentName.Length != 0)
+		{
+			noteAttachmentInfoWrapper.FileName = attachmentInfo2.AttachmentName;
+			noteAttachmentInfoWrapper.LocalPath = GetNotesFileName("Media/" + attachmentInfo2.SubGuid + "/" + attachmentInfo2.AttachmentName);
+		}
+		else if (m_atcDictionary.TryGetValue(identifier, out text))
+		{
+			noteAttachmentInfoWrapper.FileName = text + ".png";
+			noteAttachmentInfoWrapper.LocalPath = GetNotesFileName("Previews/" + noteAttachmentInfoWrapper.FileName);
+		}
+		else if (m_tableDictionary.TryGetValue(identifier, out text))
+		{
+			noteAttachmentInfoWrapper.FileName = text;
+		}
+		noteAttachmentInfoWrapper.Type = Module1.ParseAttachmentType(noteAttachmentInfoWrapper.FileName);
+		return noteAttachmentInfoWrapper;
+	}
+
+	/// <summary>
+	/// The backup path of a file under the account's folder in the notes group.
+	/// </summary>
+	protected string GetNotesFileName(string pathInAccount)
+	{
+		string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/" + pathInAccount);
+		return BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
+	}
+
+	/// <summary>
+	/// The length-delimited fields of a protobuf message as (field number, bytes); varint and
+	/// fixed-size fields are skipped. Reading stops at a group or a length past the end.
+	/// </summary>
+	protected static List<KeyValuePair<int, byte[]>> ReadProtoFields(byte[] message)
+	{
+		List<KeyValuePair<int, byte[]>> list = new List<KeyValuePair<int, byte[]>>();
+		int pos = 0;
+		while (pos < message.Length)
+		{
+			ulong key = ReadVarint(message, ref pos);
+			int wireType = (int)(key & 7);
+			if (0 == wireType)
+			{
+				ReadVarint(message, ref pos);
+			}
+			else if (1 == wireType)
+			{
+				pos += 8;
+			}
+			else if (5 == wireType)
+			{
+				pos += 4;
+			}
+			else
+			{
+				if (2 != wireType)
+				{
+					break;
+				}
+				ulong length = ReadVarint(message, ref pos);
+				if (length > (ulong)(message.Length - pos))
+				{
+					break;
+				}
+				byte[] value = new byte[length];
+				Array.Copy(message, pos, value, 0, (int)length);
+				list.Add(new KeyValuePair<int, byte[]>((int)(key >> 3), value));
+				pos += (int)length;
+			}
+		}
+		return list;
+	}
+
+	private static ulong ReadVarint(byte[] message, ref int pos)
+	{
+		ulong value = 0;
+		int shift = 0;
+		while (pos < message.Length && shift < 64)
+		{
+			byte b = message[pos++];
+			value |= (ulong)(b & 0x7F) << shift;
+			if ((b & 0x80) == 0)
+			{
+				break;
+			}
+			shift += 7;
+		}
+		return value;
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
@@ -6,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using TS.Foundation;
 using TS.Foundation.Data;
+using TS.Foundation.Data.Note;
 using TS.Foundation.Data.Restore;
 
 public class NotesAttachmentAnalysis : SqliteAnalysis
@@ -118,5 +120,69 @@ public class NotesAttachmentAnalysis : SqliteAnalysis
 		{
 			base.Dispose(false);
 		}
+	}
+
+	/// <summary>
+	/// One item per row; an attachment's file is looked for under
+	/// Accounts/&lt;account&gt;/Media/&lt;identifier&gt;/&lt;file name&gt; in the notes group and
+	/// LocalPath is set only when it is in the backup.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (base.m_stopThread)
+			{
+				base.m_isParsed = false;
+				break;
+			}
+			NoteAttachmentInfoWrapper noteAttachmentInfoWrapper = new NoteAttachmentInfoWrapper();
+			int num = 0;
+			if (0 < reader.FieldCount)
+			{
+				do
+				{
+					string name = reader.GetName(num);
+					string text = reader.GetValue(num).ToString();
+					if (text != null && text.Length != 0)
+					{
+						if ("ZIDENTIFIER" == name)
+						{
+							noteAttachmentInfoWrapper.Identifier = text;
+						}
+						else if ("datetime" == name)
+						{
+							noteAttachmentInfoWrapper.Date = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("ZFILENAME" == name)
+						{
+							noteAttachmentInfoWrapper.FileName = text;
+						}
+					}
+					num++;
+				}
+				while (num < reader.FieldCount);
+			}
+			noteAttachmentInfoWrapper.Type = Module1.ParseAttachmentType(noteAttachmentInfoWrapper.FileName);
+			if (!string.IsNullOrEmpty(noteAttachmentInfoWrapper.FileName))
+			{
+				string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/Media/" + noteAttachmentInfoWrapper.Identifier + "/" + noteAttachmentInfoWrapper.FileName);
+				string fullFileNameInBackup = BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
+				if (File.Exists(fullFileNameInBackup))
+				{
+					noteAttachmentInfoWrapper.LocalPath = fullFileNameInBackup;
+				}
+			}
+			m_datas.Add(noteAttachmentInfoWrapper);
+			if (m_callback != null)
+			{
+				m_callback.OnReceive(m_analysisType, noteAttachmentInfoWrapper, (uint)m_datas.Count, m_total);
+			}
+		}
+		while (reader.Read());
 	}
 }

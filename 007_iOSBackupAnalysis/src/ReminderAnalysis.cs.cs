@@ -1,3 +1,5 @@
+using System;
+using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
@@ -51,5 +53,76 @@ public class ReminderAnalysis : SqliteAnalysis
 		{
 			base.Dispose(false);
 		}
+	}
+
+	/// <summary>
+	/// Reads the rows of whichever query ran. completion_date is a date in the calendar database
+	/// but the 0/1 ZCOMPLETED flag in the reminder stores: any non-zero value marks the reminder
+	/// completed, and only a date is kept as the completion date.
+	/// </summary>
+	protected override void ProcessSqlReader(SQLiteDataReader reader)
+	{
+		if (!reader.Read())
+		{
+			return;
+		}
+		do
+		{
+			if (base.m_stopThread)
+			{
+				base.m_isParsed = false;
+				break;
+			}
+			ReminderInfoWrapper reminderInfoWrapper = new ReminderInfoWrapper();
+			int num = 0;
+			if (0 < reader.FieldCount)
+			{
+				do
+				{
+					string name = reader.GetName(num);
+					string text = reader.GetValue(num).ToString();
+					if (text != null && text.Length != 0)
+					{
+						if ("summary" == name)
+						{
+							reminderInfoWrapper.Title = text;
+						}
+						else if ("list" == name)
+						{
+							reminderInfoWrapper.ListName = text;
+						}
+						else if ("description" == name || "ZNOTES" == name)
+						{
+							reminderInfoWrapper.Notes = text;
+						}
+						else if ("start_date" == name)
+						{
+							reminderInfoWrapper.StartDate = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("end_date" == name)
+						{
+							reminderInfoWrapper.EndDate = DateTimeOffset.FromUnixTimeSeconds((long)double.Parse(text)).UtcDateTime;
+						}
+						else if ("completion_date" == name)
+						{
+							double value = double.Parse(text);
+							reminderInfoWrapper.Completed = 0 != value;
+							if (1 < value)
+							{
+								reminderInfoWrapper.CompletionDate = DateTimeOffset.FromUnixTimeSeconds((long)value).UtcDateTime;
+							}
+						}
+					}
+					num++;
+				}
+				while (num < reader.FieldCount);
+			}
+			m_datas.Add(reminderInfoWrapper);
+			if (m_callback != null)
+			{
+				m_callback.OnReceive(m_analysisType, reminderInfoWrapper, (uint)m_datas.Count, m_total);
+			}
+		}
+		while (reader.Read());
 	}
 }
