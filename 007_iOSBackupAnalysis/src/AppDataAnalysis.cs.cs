@@ -163,6 +163,44 @@ public class AppDataAnalysis : DataAnalysisBase, IMbdbDecodeCallback
 			Monitor.Exit(this);
 		}
 
+		/// <summary>
+		/// Decodes the file index (m_files[0]) with this object as callback, then reports what
+		/// OnMbdbDecode collected. The decoder is held under the lock CancelAnalysis takes, but the
+		/// decoding itself runs outside it so that a cancel can reach the decoder.
+		/// </summary>
+		protected override void OnExecute()
+		{
+			m_datas.Clear();
+			List<string> files = m_files;
+			if (files == null || files.Count == 0 || m_stopThread)
+			{
+				return;
+			}
+			Monitor.Enter(this);
+			m_mbdbObj = mbdbFactory.CreateMbdbDecode(files[0]);
+			IDecodeMbdb mbdbObj = m_mbdbObj;
+			Monitor.Exit(this);
+			if (mbdbObj != null)
+			{
+				mbdbObj.decode(files[0], this);
+			}
+			Monitor.Enter(this);
+			releaseMbdb();
+			Monitor.Exit(this);
+			if (m_stopThread)
+			{
+				m_isParsed = false;
+				return;
+			}
+			if (m_callback != null)
+			{
+				for (int i = 0; i < m_datas.Count; i++)
+				{
+					m_callback.OnReceive(m_analysisType, m_datas[i], (uint)(i + 1), (uint)m_datas.Count);
+				}
+			}
+		}
+
 		protected string ExplainAppName(string domain)
 		{
 			string result = "";

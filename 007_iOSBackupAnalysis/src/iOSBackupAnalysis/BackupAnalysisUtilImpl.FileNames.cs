@@ -80,7 +80,10 @@ namespace iOSBackupAnalysis
                     break;
                 case RestoreOptionType.KIK:
                 case RestoreOptionType.KIKAttachment:
-                    flist.AddRange(FindInFileIndex((domain, path) => "AppDomain-com.kik.chat" == domain && path.EndsWith("kik.sqlite")));
+                    // Newer versions keep one database per account in the app group, at
+                    // cores/private/<account>/kik.sqlite; older ones one in the app's own domain.
+                    flist.AddRange(FindInFileIndex((domain, path) => ("AppDomain-com.kik.chat" == domain
+                        || "AppDomainGroup-group.com.kik.chat" == domain) && path.EndsWith("kik.sqlite")));
                     break;
                 case RestoreOptionType.VIBER:
                     flist.AddRange(FindInFileIndex((domain, path) => ("AppDomain-com.viber" == domain
