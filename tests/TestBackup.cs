@@ -8,6 +8,10 @@ using iOSBackupAnalysis;
 using TS.Foundation;
 using TS.Foundation.Data.Restore;
 
+// BackupAnalysisPoolImpl caps the process's thread pool at 5 threads, and each pool test blocks one while it
+// waits, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// A backup folder built in a temp folder: Info.plist, Manifest.plist, and device files stored under
 /// their hashed names, flat or in the iOS 10 two-character subfolders.
