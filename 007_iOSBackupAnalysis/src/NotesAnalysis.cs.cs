@@ -419,19 +419,19 @@ public class NotesAnalysis : SqliteAnalysis
 			return null;
 		}
 		string result = null;
-		foreach (KeyValuePair<int, byte[]> document in ReadProtoFields(array))
+		foreach (KeyValuePair<int, byte[]> document in ProtoFields.Read(array))
 		{
 			if (2 != document.Key)
 			{
 				continue;
 			}
-			foreach (KeyValuePair<int, byte[]> note in ReadProtoFields(document.Value))
+			foreach (KeyValuePair<int, byte[]> note in ProtoFields.Read(document.Value))
 			{
 				if (3 != note.Key)
 				{
 					continue;
 				}
-				foreach (KeyValuePair<int, byte[]> field in ReadProtoFields(note.Value))
+				foreach (KeyValuePair<int, byte[]> field in ProtoFields.Read(note.Value))
 				{
 					if (2 == field.Key)
 					{
@@ -439,7 +439,7 @@ public class NotesAnalysis : SqliteAnalysis
 					}
 					else if (5 == field.Key)
 					{
-						foreach (KeyValuePair<int, byte[]> run in ReadProtoFields(field.Value))
+						foreach (KeyValuePair<int, byte[]> run in ProtoFields.Read(field.Value))
 						{
 							if (12 == run.Key)
 							{
@@ -460,7 +460,7 @@ public class NotesAnalysis : SqliteAnalysis
 	protected NoteAttachmentInfoWrapper GetNoteAttachment(byte[] attachmentInfo)
 	{
 		NoteAttachmentInfoWrapper noteAttachmentInfoWrapper = new NoteAttachmentInfoWrapper();
-		foreach (KeyValuePair<int, byte[]> field in ReadProtoFields(attachmentInfo))
+		foreach (KeyValuePair<int, byte[]> field in ProtoFields.Read(attachmentInfo))
 		{
 			if (1 == field.Key)
 			{
@@ -499,66 +499,5 @@ public class NotesAnalysis : SqliteAnalysis
 	{
 		string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/" + pathInAccount);
 		return BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
-	}
-
-	/// <summary>
-	/// The length-delimited fields of a protobuf message as (field number, bytes); varint and
-	/// fixed-size fields are skipped. Reading stops at a group or a length past the end.
-	/// </summary>
-	protected static List<KeyValuePair<int, byte[]>> ReadProtoFields(byte[] message)
-	{
-		List<KeyValuePair<int, byte[]>> list = new List<KeyValuePair<int, byte[]>>();
-		int pos = 0;
-		while (pos < message.Length)
-		{
-			ulong key = ReadVarint(message, ref pos);
-			int wireType = (int)(key & 7);
-			if (0 == wireType)
-			{
-				ReadVarint(message, ref pos);
-			}
-			else if (1 == wireType)
-			{
-				pos += 8;
-			}
-			else if (5 == wireType)
-			{
-				pos += 4;
-			}
-			else
-			{
-				if (2 != wireType)
-				{
-					break;
-				}
-				ulong length = ReadVarint(message, ref pos);
-				if (length > (ulong)(message.Length - pos))
-				{
-					break;
-				}
-				byte[] value = new byte[length];
-				Array.Copy(message, pos, value, 0, (int)length);
-				list.Add(new KeyValuePair<int, byte[]>((int)(key >> 3), value));
-				pos += (int)length;
-			}
-		}
-		return list;
-	}
-
-	private static ulong ReadVarint(byte[] message, ref int pos)
-	{
-		ulong value = 0;
-		int shift = 0;
-		while (pos < message.Length && shift < 64)
-		{
-			byte b = message[pos++];
-			value |= (ulong)(b & 0x7F) << shift;
-			if ((b & 0x80) == 0)
-			{
-				break;
-			}
-			shift += 7;
-		}
-		return value;
 	}
 }
