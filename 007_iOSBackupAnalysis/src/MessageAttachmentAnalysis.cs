@@ -55,7 +55,7 @@ public class MessageAttachmentAnalysis : SqliteAnalysis
 					string devicePath = text.Substring(2);
 					attachment.FileName = Module1.GetFileNameEx(devicePath);
 					attachment.Type = Module1.ParseAttachmentType(attachment.FileName);
-					attachment.Path = BackupAnalysisUtilImpl.GetFullFileNameInBackup(m_backupPath, BackupAnalysisUtilImpl.DeviceFileName2BackupName("MediaDomain", devicePath));
+					attachment.Path = GetDeviceFileInBackup("MediaDomain", devicePath);
 				}
 			}
 			m_datas.Add(attachment);

@@ -497,7 +497,6 @@ public class NotesAnalysis : SqliteAnalysis
 	/// </summary>
 	protected string GetNotesFileName(string pathInAccount)
 	{
-		string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/" + pathInAccount);
-		return BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
+		return GetDeviceFileInBackup("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/" + pathInAccount);
 	}
 }

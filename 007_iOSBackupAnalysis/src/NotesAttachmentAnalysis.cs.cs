@@ -170,8 +170,7 @@ public class NotesAttachmentAnalysis : SqliteAnalysis
 			noteAttachmentInfoWrapper.Type = Module1.ParseAttachmentType(noteAttachmentInfoWrapper.FileName);
 			if (!string.IsNullOrEmpty(noteAttachmentInfoWrapper.FileName))
 			{
-				string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/Media/" + noteAttachmentInfoWrapper.Identifier + "/" + noteAttachmentInfoWrapper.FileName);
-				string fullFileNameInBackup = BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
+				string fullFileNameInBackup = GetDeviceFileInBackup("AppDomainGroup-group.com.apple.notes", "Accounts/" + m_accountName + "/Media/" + noteAttachmentInfoWrapper.Identifier + "/" + noteAttachmentInfoWrapper.FileName);
 				if (File.Exists(fullFileNameInBackup))
 				{
 					noteAttachmentInfoWrapper.LocalPath = fullFileNameInBackup;

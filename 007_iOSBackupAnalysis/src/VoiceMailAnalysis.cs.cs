@@ -103,7 +103,7 @@ public class VoiceMailAnalysis : SqliteAnalysis
 
 				if ("ROWID" == name)
 				{
-					string path = BackupAnalysisUtilImpl.GetFullFileNameInBackup(m_backupPath, BackupAnalysisUtilImpl.DeviceFileName2BackupName("HomeDomain", "Library/Voicemail/" + text + ".amr"));
+					string path = GetDeviceFileInBackup("HomeDomain", "Library/Voicemail/" + text + ".amr");
 					if (File.Exists(path))
 					{
 						voiceMail.Path = path;

@@ -102,7 +102,6 @@ public class VoiceMemoAnalysis : SqliteAnalysis
 			domain = "AppDomainGroup-group.com.apple.VoiceMemos.shared";
 			relativePath = "Recordings/" + Module1.GetFileNameEx(devicePath);
 		}
-		string backupName = BackupAnalysisUtilImpl.DeviceFileName2BackupName(domain, relativePath);
-		return BackupAnalysisUtilImpl.GetFullFileNameInBackup(base.m_backupPath, backupName);
+		return GetDeviceFileInBackup(domain, relativePath);
 	}
 }

@@ -276,6 +276,14 @@ namespace iOSBackupAnalysis
             }
         }
 
+        /// <summary>
+        /// The full path in this backup of the device file domain-devicePath.
+        /// </summary>
+        protected string GetDeviceFileInBackup(string domain, string devicePath)
+        {
+            return BackupAnalysisUtilImpl.GetFullFileNameInBackup(m_backupPath, BackupAnalysisUtilImpl.DeviceFileName2BackupName(domain, devicePath));
+        }
+
         #region IDisposable 成员
 
         /// <summary>
