@@ -40,7 +40,7 @@ public class AutoUpdateManagerTests : IDisposable
         _manager.DownloadFinishedHandler -= OnFinished;
         _server.Dispose();
         Directory.Delete(_dir, true);
-        File.Delete(_file);
+        if (File.Exists(_file)) File.Delete(_file);
     }
 
     private void OnCheck(object s, CheckFinishedEventArgs e) => _checks.Enqueue(e.ErrorCode);
