@@ -70,21 +70,26 @@ public class BackupAnalysisTests
     {
         using var backup = new TestBackup(subFolders: true);
         TestBackup.Sql(backup.DeviceFile("CameraRollDomain", "Media/PhotoData/Photos.sqlite"),
-            // The assets-to-albums join table must be the database's first table.
-            "create table Z_26ASSETS (Z_26ALBUMS int, Z_3ASSETS int, Z_FOK_3ASSETS int)",
+            // A real file's order: Core Data's own tables come before the assets-to-albums join table.
+            "create table Z_PRIMARYKEY (Z_ENT integer primary key, Z_NAME varchar, Z_SUPER integer, Z_MAX integer)",
+            "create table Z_METADATA (Z_VERSION integer primary key, Z_UUID varchar(255), Z_PLIST blob)",
             "create table ZGENERICALBUM (Z_PK integer primary key, ZTITLE text, ZUUID text, ZKIND int)",
+            "create table Z_26ASSETS (Z_26ALBUMS int, Z_3ASSETS int, Z_FOK_3ASSETS int)",
             "create table ZGENERICASSET (Z_PK integer primary key, ZDIRECTORY text, ZFILENAME text, ZSORTTOKEN real, ZSAVEDASSETTYPE int, ZKINDSUBTYPE int, ZKIND int, ZTRASHEDDATE real, ZFAVORITE int, ZDURATION real)",
             "insert into ZGENERICALBUM values (7, 'Trip', 'UUID-TRIP', 2)",
             "insert into Z_26ASSETS values (7, 1, 1)",
             "insert into ZGENERICASSET values (1, 'DCIM/100APPLE', 'IMG_0001.JPG', 600000000, 3, 0, 0, 0, 0, 0)",
             "insert into ZGENERICASSET values (2, 'DCIM/100APPLE', 'IMG_0002.MOV', 600000100, 0, 0, 1, 0, 1, 4.5)",
-            "insert into ZGENERICASSET values (3, 'DCIM/100APPLE', 'IMG_0003.JPG', 600000200, 3, 0, 0, 0, 0, 0)");
+            "insert into ZGENERICASSET values (3, 'DCIM/100APPLE', 'IMG_0003.JPG', 600000200, 3, 0, 0, 0, 0, 0)",
+            "insert into ZGENERICASSET values (4, 'DCIM/100APPLE', 'IMG_0004.JPG', 600000300, 3, 0, 0, 600000500.125, 1, 0)");
         backup.AddDeviceFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG");
         backup.AddDeviceFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0002.MOV");
+        backup.AddDeviceFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0004.JPG");
 
         var albums = backup.RunPool(RestoreOptionType.Photo).ItemsOf<PhotoAlbum>().ToDictionary(a => a.AlbumName);
 
-        Assert.Equal(new[] { "Camera Roll", "Favorites", "Trip" }, albums.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "Camera Roll", "Favorites", "Recently Deleted", "Trip" }, albums.Keys.OrderBy(k => k));
+        Assert.Equal("IMG_0004.JPG", Assert.Single(albums["Recently Deleted"].Photos).Title);
         Assert.Equal("IMG_0001.JPG", Assert.Single(albums["Trip"].Photos).Title);
         Assert.Equal(PhotoAlbumType.Custom, albums["Trip"].AlbumType);
         var video = Assert.Single(albums["Camera Roll"].Photos);

@@ -34,9 +34,9 @@ namespace iOSBackupAnalysis
 				m_calcCount.Add("select count(Z_PK) from ZGENERICASSET where ZFILENAME is not null and (ZKIND = 0 or ZKIND = 1)");
 
 				// ZSORTTOKEN is taken as seconds since 2001-01-01; adding 978307200 turns it into
-				// Unix seconds, so 0 becomes 978307200. "+ 0" on ZTRASHEDDATE makes the column
-				// name come back as plain "ZTRASHEDDATE", which ProcessSqlReader matches on.
-				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND, ZTRASHEDDATE + 0, ZFAVORITE, ZDURATION from ZGENERICASSET where name is not null and (ZKIND = 0 or ZKIND = 1) order by date desc");
+				// Unix seconds, so 0 becomes 978307200. The alias names the "ZTRASHEDDATE + 0"
+				// column "ZTRASHEDDATE", which ProcessSqlReader matches on.
+				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND, ZTRASHEDDATE + 0 as ZTRASHEDDATE, ZFAVORITE, ZDURATION from ZGENERICASSET where name is not null and (ZKIND = 0 or ZKIND = 1) order by date desc");
 				// Same as the first query but without the ZKIND filter and without the trash,
 				// favourite and duration columns.
 				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND from ZGENERICASSET where name is not null order by date desc");
@@ -167,9 +167,11 @@ namespace iOSBackupAnalysis
                                 }               
 								else if ( "ZTRASHEDDATE" == name )
 								{
-									// Int32.TryParse fails on a fractional trash date such as
-									// "5.5" and leaves 0, so such a row counts as not deleted.
-									Int32.TryParse( value, out tmpTagFlag );
+									// A trash date is a fractional Core Data time; any non-zero
+									// one marks the row deleted.
+									double trashedDate = 0d;
+									double.TryParse( value, out trashedDate );
+									tmpTagFlag = 0d != trashedDate ? 1 : 0;
 
 									// 已删除
 									if (tmpTagFlag != 0)
@@ -393,8 +395,8 @@ namespace iOSBackupAnalysis
 				command.ExecuteNonQuery();
 
 				SQLiteDataReader reader = command.ExecuteReader();
-				// The query returns one column per row, so only the first table is examined.
-				if ( reader.Read() )
+				// The query returns one column per row: each table is examined until one holds "ASSETS".
+				while ( reader.Read() )
 				{
 					int index = 0;
 					if ( reader.FieldCount > 0 )
