@@ -110,6 +110,7 @@ public class BackupAnalysisTests
         {
             new BookmarkInfoWrapper { Name = "News", IsFolder = true, Key = "f1", Parent = "" },
             new BookmarkInfoWrapper { Name = "Paper", Url = "https://paper.example", Key = "b1", Parent = "f1" },
+            new BookmarkInfoWrapper { Name = "Radio", Url = "https://radio.example", Key = "b2", Parent = "f1" },
         });
         TestBackup.Sql(Path.Combine(backup.Root, "ts_photo.db"),
             "create table AlbumInfo (ID int, Title text, UUID text, Type int)",
@@ -135,8 +136,12 @@ public class BackupAnalysisTests
 
         var contact = Assert.Single(recorder.ItemsOf<ContactInfoWrapper>());
         Assert.Equal("Mobile", contact.PhoneNumbers[0].Label);
-        Assert.Equal("News", Assert.Single(recorder.ItemsOf<BookmarkInfoWrapper>()).Location);
-        Assert.Equal("Beach", Assert.Single(Assert.Single(recorder.ItemsOf<PhotoAlbum>()).Photos).Title);
+        Assert.All(recorder.ItemsOf<BookmarkInfoWrapper>(), b => Assert.Equal("News", b.Location));
+        var bookmark = RestoreOptionType.Bookmark + " ";
+        Assert.Equal(new[] { bookmark + "1/2", bookmark + "2/2" }, recorder.Steps.Where(s => s.StartsWith(bookmark)));
+        var photo = Assert.Single(Assert.Single(recorder.ItemsOf<PhotoAlbum>()).Photos);
+        Assert.Equal("Beach", photo.Title);
+        Assert.Equal("Beach", photo.Path);
         var playlists = recorder.ItemsOf<DeviceMediaPlaylist>().OrderBy(p => p.Name).ToList();
         Assert.Equal(new[] { "List Music", "List Videos" }, playlists.Select(p => p.Name));
         Assert.All(playlists, p => Assert.Equal("Song", Assert.Single(p.Medias).Title));

@@ -139,6 +139,7 @@ public sealed class PoolRecorder : IBackupAnalysisPoolCallback
     public readonly List<string> Events = new List<string>();
     public readonly List<object> Items = new List<object>();
     public readonly List<double> Progress = new List<double>();
+    public readonly List<string> Steps = new List<string>();
     public int AllDoneCount;
 
     public void OnBegin(RestoreOptionType type) { lock (this) Events.Add("begin " + type); }
@@ -152,6 +153,7 @@ public sealed class PoolRecorder : IBackupAnalysisPoolCallback
             Events.Add("receive " + type);
             Items.Add(data);
             Progress.Add(allProcess);
+            Steps.Add(type + " " + process + "/" + total);
         }
     }
 

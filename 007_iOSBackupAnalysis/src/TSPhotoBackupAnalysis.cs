@@ -210,9 +210,6 @@ public class TSPhotoBackupAnalysis : SqliteAnalysis
                     else if ("Filename" == name)
                     {
                         item.LocalPath = Path.Combine(m_backupPath, "Photos", val);
-                        // Title may not be read yet at this point, because columns are handled in
-                        // query order and Title comes after Filename.
-                        item.Path = item.Title;
                         item.ThumbPath = Path.Combine(m_backupPath, "Photos", "thumb", val + ".jpg");
                         if (!File.Exists(item.ThumbPath))
                         {
@@ -224,6 +221,7 @@ public class TSPhotoBackupAnalysis : SqliteAnalysis
                     else if ("Title" == name)
                     {
                         item.Title = val;
+                        item.Path = item.Title;
                     }
                     else if ("Size" == name)
                     {

@@ -37,10 +37,12 @@ namespace iOSBackupAnalysis
 				wrapperList = (List<BookmarkInfoWrapper>)ObjSerializer.LoadXml( filePath, wrapperList.GetType() );
 				
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
+				int bookmarkCount = 0;
 				
 				for ( int i = 0; null != wrapperList && i < wrapperList.Count; i++ )
 				{
 					BookmarkInfoWrapper bookmarkWrapper = wrapperList[i];
+					if ( false == bookmarkWrapper.IsFolder )  bookmarkCount++;
 
 					// The first folder with a given key wins; a null entry or a null folder key
 					// throws here.
@@ -72,10 +74,9 @@ namespace iOSBackupAnalysis
 
 						if ( null != m_callback )
 						{
-							// The total counts folders too, so the index never reaches it when
-							// folders exist.
+							// The total is the number of bookmarks, folders left out.
 							m_callback.OnReceive( m_analysisType, bookmarkWrapper, (uint)m_datas.Count,
-								(uint)wrapperList.Count );
+								(uint)bookmarkCount );
 						}
 					}
 				}
