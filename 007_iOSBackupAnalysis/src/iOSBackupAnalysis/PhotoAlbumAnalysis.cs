@@ -34,9 +34,9 @@ namespace iOSBackupAnalysis
 				m_calcCount.Add("select count(Z_PK) from ZGENERICASSET where ZFILENAME is not null and (ZKIND = 0 or ZKIND = 1)");
 
 				// ZSORTTOKEN is taken as seconds since 2001-01-01; adding 978307200 turns it into
-				// Unix seconds, so 0 becomes 978307200. The alias names the "ZTRASHEDDATE + 0"
-				// column "ZTRASHEDDATE", which ProcessSqlReader matches on.
-				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND, ZTRASHEDDATE + 0 as ZTRASHEDDATE, ZFAVORITE, ZDURATION from ZGENERICASSET where name is not null and (ZKIND = 0 or ZKIND = 1) order by date desc");
+				// Unix seconds, so 0 becomes 978307200. SQLite names the "ZTRASHEDDATE + 0" column
+				// by that text, which ProcessSqlReader matches on.
+				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND, ZTRASHEDDATE + 0, ZFAVORITE, ZDURATION from ZGENERICASSET where name is not null and (ZKIND = 0 or ZKIND = 1) order by date desc");
 				// Same as the first query but without the ZKIND filter and without the trash,
 				// favourite and duration columns.
 				m_dbAnalyse.Add("select ZGENERICASSET.[Z_PK] as id, ZDIRECTORY as path, ZFILENAME as name, ZSORTTOKEN + 0978307200 as date, ZSAVEDASSETTYPE as type, ZKINDSUBTYPE, ZGENERICASSET.ZKIND from ZGENERICASSET where name is not null order by date desc");
@@ -165,7 +165,7 @@ namespace iOSBackupAnalysis
                                         photo.UniformType = UniformType.Image;
                                     }
                                 }               
-								else if ( "ZTRASHEDDATE" == name )
+								else if ( "ZTRASHEDDATE + 0" == name )
 								{
 									// A trash date is a fractional Core Data time; any non-zero
 									// one marks the row deleted.
