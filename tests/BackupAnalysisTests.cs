@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Xml.Serialization;
 using iOSBackupAnalysis;
+using TS.Foundation;
 using TS.Foundation.Data.Bookmark;
 using TS.Foundation.Data.Contact;
 using TS.Foundation.Data.Media;
@@ -133,6 +135,8 @@ public class BackupAnalysisTests
         }
 
         var recorder = backup.RunPool(RestoreOptionType.AddrBook, RestoreOptionType.Bookmark, RestoreOptionType.Photo, RestoreOptionType.Music, RestoreOptionType.Video);
+        // Every database the readers opened is closed again.
+        Assert.Empty(backup.OpenFiles());
 
         var contact = Assert.Single(recorder.ItemsOf<ContactInfoWrapper>());
         Assert.Equal("Mobile", contact.PhoneNumbers[0].Label);
@@ -145,6 +149,58 @@ public class BackupAnalysisTests
         var playlists = recorder.ItemsOf<DeviceMediaPlaylist>().OrderBy(p => p.Name).ToList();
         Assert.Equal(new[] { "List Music", "List Videos" }, playlists.Select(p => p.Name));
         Assert.All(playlists, p => Assert.Equal("Song", Assert.Single(p.Medias).Title));
+    }
+
+    [Fact]
+    public void CustomizedDatabasesWithRepeatedOrMissingKeysAreStillRead()
+    {
+        using var backup = new TestBackup();
+        var photoDb = TestBackup.Sql(Path.Combine(backup.Root, "ts_photo.db"),
+            "create table AlbumInfo (ID int, Title text, UUID text, Type int)",
+            "create table AlbumAsset (AlbumUUID text, PhotoID int)",
+            "create table PhotoInfo (ID int, Filename text, Title text, Size int, PhotoType int, AlbumTypes int, Datetime int, UniformType int)",
+            "insert into AlbumInfo values (1, 'Holiday', 'U1', 5), (2, 'No UUID', null, 5)",
+            "insert into AlbumAsset values ('U1', 10)",
+            "insert into PhotoInfo values (10, 'p10.jpg', 'Beach', 3, 0, 5, 0, 0)");
+        File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(backup.Root, "Photos")).FullName, "p10.jpg"), new byte[3]);
+        var musicDb = TestBackup.Sql(Path.Combine(backup.Root, "ts_music.db"),
+            "create table PlayListInfo (ID int, Title text)",
+            "create table PlayListAsset (MediaID int, PlayListID int)",
+            "create table mediaInfo (ID int, Filename text, Title text, Size int, Duration real, Album text, Artist text, MediaType int, FileExtendName text)",
+            "insert into PlayListInfo values (4, 'List')",
+            "insert into PlayListAsset values (9, 4)",
+            "insert into mediaInfo values (9, 'm9', 'Song', 1, 0, null, null, 0, 'mp3')");
+        File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(backup.Root, "Music")).FullName, "m9"), new byte[1]);
+        var photoCopy = Path.Combine(backup.Root, "copy_photo.db");
+        var musicCopy = Path.Combine(backup.Root, "copy_music.db");
+        File.Copy(photoDb, photoCopy);
+        File.Copy(musicDb, musicCopy);
+
+        // Two databases holding the same album UUID and playlist ID, and an album without a UUID.
+        var photos = new ItemCollector();
+        new TSPhotoBackupAnalysis().SynParseData(new List<string> { photoDb, photoCopy }, photos, null);
+        var music = new ItemCollector();
+        new TSMediaAnalysis(RestoreOptionType.Music).SynParseData(new List<string> { musicDb, musicCopy }, music, null);
+
+        Assert.Equal("Holiday", Assert.Single(photos.Items.Cast<PhotoAlbum>()).AlbumName);
+        Assert.Equal("List", Assert.Single(music.Items.Cast<DeviceMediaPlaylist>()).Name);
+    }
+
+    [Fact]
+    public void AnalyzerOnItsOwnThreadIsAnalysingWhileItsWorkerWaits()
+    {
+        using var backup = new TestBackup();
+        var db = TestBackup.Sql(backup.DeviceFile("HomeDomain", "Library/Safari/Bookmarks.db"),
+            "create table bookmarks (id integer primary key, title text, parent int, url text, num_children int, dav_generation int)");
+        var callback = new ItemCollector(blockInBegin: true);
+        var safari = new SafariAnalysis();
+
+        safari.AsynParseData(new List<string> { db }, callback, null);
+        Assert.True(callback.Begun.Wait(TimeSpan.FromSeconds(10)));
+        // The worker is blocked in OnBegin, not running, and still analysing.
+        Assert.True(safari.IsAnalysing());
+        callback.Release.Set();
+        Assert.True(SpinWait.SpinUntil(() => !safari.IsAnalysing(), TimeSpan.FromSeconds(10)));
     }
 
     [Fact]
@@ -180,7 +236,8 @@ public class BackupAnalysisTests
 
         var pool = new BackupAnalysisPoolImpl();
         var recorder = new PoolRecorder();
-        pool.AsynParseData(backup.Root, new[] { RestoreOptionType.Bookmark, RestoreOptionType.Calendar }, recorder);
+        // WiFi has no parser: it ends at once, and the pool still reaches OnAllAnalysisDone.
+        pool.AsynParseData(backup.Root, new[] { RestoreOptionType.Bookmark, RestoreOptionType.Calendar, RestoreOptionType.WiFi }, recorder);
         Assert.True(recorder.Done.Wait(TimeSpan.FromSeconds(60)));
 
         Assert.Equal(1, recorder.AllDoneCount);
@@ -188,6 +245,7 @@ public class BackupAnalysisTests
         {
             Assert.True(recorder.Events.IndexOf("begin " + type) < recorder.Events.IndexOf("end " + type));
         }
+        Assert.Contains("end " + RestoreOptionType.WiFi, recorder.Events);
         Assert.Equal(2, recorder.Events.Count(e => e == "receive " + RestoreOptionType.Bookmark));
         Assert.All(recorder.Progress, p => Assert.InRange(p, 0.0, 1.0));
         Assert.Equal(1.0, pool.GetAllProgress(), 3);
@@ -237,6 +295,31 @@ public class BackupAnalysisTests
             bytes.AddRange(new byte[] { 0, 1, (byte)'k', 0, 1, (byte)'v' });
         }
         return bytes.ToArray();
+    }
+
+    /// <summary>
+    /// Collects what one parser reports; it can hold the parser's worker in OnBegin until Release is set.
+    /// </summary>
+    private class ItemCollector : IBackupAnalysisCallback
+    {
+        public readonly List<object> Items = new List<object>();
+        public readonly ManualResetEventSlim Begun = new ManualResetEventSlim();
+        public readonly ManualResetEventSlim Release;
+
+        public ItemCollector(bool blockInBegin = false)
+        {
+            Release = new ManualResetEventSlim(!blockInBegin);
+        }
+
+        public void OnBegin(RestoreOptionType type)
+        {
+            Begun.Set();
+            Release.Wait();
+        }
+
+        public void OnEnd(RestoreOptionType type) { }
+
+        public void OnReceive(RestoreOptionType type, object data, uint process, uint total) => Items.Add(data);
     }
 
     private class IndexCollector : IMbdbDecodeCallback

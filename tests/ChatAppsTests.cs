@@ -163,8 +163,8 @@ public class ChatAppsTests
         Assert.Equal(video.Content, media.LocalPath);
         Assert.Equal(b.DeviceFile(WhatsApp, "Message/Media/111@s.whatsapp.net/1/2/x.thumb"), media.ThumbPath);
         Assert.Equal(("111@s.whatsapp.net", "Alice", MessageContentType.MESSAGE_CONTENT_VIDEO), (media.Address, media.Name, media.ContentType));
-        // The chat's last message date, 600000100 seconds after 2001-01-01.
-        Assert.Equal(new DateTime(2020, 1, 6, 10, 41, 40, DateTimeKind.Utc), media.Date);
+        // The message's own date, 600000050 seconds after 2001-01-01, not the chat's last one.
+        Assert.Equal(new DateTime(2020, 1, 6, 10, 40, 50, DateTimeKind.Utc), media.Date);
     }
 
     static void KikDatabase(TestBackup b, string account, string user)

@@ -118,6 +118,28 @@ public sealed class TestBackup : IDisposable
         return recorder;
     }
 
+    /// <summary>
+    /// The files under this backup that the test process holds open (Linux: /proc/self/fd).
+    /// </summary>
+    public List<string> OpenFiles()
+    {
+        var open = new List<string>();
+        foreach (var fd in new DirectoryInfo("/proc/self/fd").GetFileSystemInfos())
+        {
+            try
+            {
+                if (fd.LinkTarget?.StartsWith(Root) == true)
+                {
+                    open.Add(fd.LinkTarget);
+                }
+            }
+            catch (IOException)
+            {
+            }
+        }
+        return open;
+    }
+
     public void Dispose()
     {
         try

@@ -16,6 +16,7 @@ class AnalysisTaskInfo
     public List<string> m_extFnList;
     public IBackupAnalysisCallback m_callback;
     public DataAnalysisBase m_analysisObj;
+    public RestoreOptionType m_type;
 
     public AnalysisTaskInfo()
     {
@@ -83,8 +84,9 @@ public partial class BackupAnalysisPoolImpl : IBackupAnalysisPool, IBackupAnalys
             info.m_fnList = m_backupAnalysisUtil.GetAnalysisFileName(itemType);
             info.m_extFnList = m_backupAnalysisUtil.GetExpandAnalysisFileName(itemType);
             info.m_callback = this;
+            info.m_type = itemType;
             // A parser that is not a DataAnalysisBase, or a null one, is still stored, and
-            // ThreadProc returns without work for it.
+            // ThreadProc only ends its category.
             DataAnalysisBase obj = AnalysisFactory.CreateAnalsysiObj(itemType, m_backupAnalysisUtil.IsCustomized(itemType) ? false : true) as DataAnalysisBase;
             info.m_analysisObj = obj;
             m_backupDataDic.Add(itemType, obj);
@@ -113,6 +115,7 @@ public partial class BackupAnalysisPoolImpl : IBackupAnalysisPool, IBackupAnalys
         DataAnalysisBase analysisObj = info.m_analysisObj;
         if (null == analysisObj)
         {
+            info.m_callback.OnEnd(info.m_type);
             return;
         }
         analysisObj.SynParseData(info.m_fnList, info.m_callback, info.m_extFnList);

@@ -99,12 +99,12 @@ public class ContactAnalysis : SqliteAnalysis
 				continue;
 			}
 
-			SQLiteConnection dbconnection = new SQLiteConnection();
+			using SQLiteConnection dbconnection = new SQLiteConnection();
 			SQLiteConnectionStringBuilder csb = new SQLiteConnectionStringBuilder();
 			csb.DataSource = filePath;
 			dbconnection.ConnectionString = csb.ConnectionString;
 			dbconnection.Open();
-			SQLiteCommand cmd_key = dbconnection.CreateCommand();
+			using SQLiteCommand cmd_key = dbconnection.CreateCommand();
 			cmd_key.CommandText = "select * from ABMultiValueLabel";
 			try
 			{
@@ -117,7 +117,7 @@ public class ContactAnalysis : SqliteAnalysis
 				dbconnection.Close();
 				continue;
 			}
-			SQLiteDataReader reader_key = cmd_key.ExecuteReader();
+			using SQLiteDataReader reader_key = cmd_key.ExecuteReader();
 			// Numbering restarts at 1 for each file, so a later file overwrites the entries of an
 			// earlier one with the same position.
 			labelNumber = 1;
@@ -180,12 +180,12 @@ public class ContactAnalysis : SqliteAnalysis
 				continue;
 			}
 
-			SQLiteConnection dbconnection = new SQLiteConnection();
+			using SQLiteConnection dbconnection = new SQLiteConnection();
 			SQLiteConnectionStringBuilder csb = new SQLiteConnectionStringBuilder();
 			csb.DataSource = filePath;
 			dbconnection.ConnectionString = csb.ConnectionString;
 			dbconnection.Open();
-			SQLiteCommand cmd_key = dbconnection.CreateCommand();
+			using SQLiteCommand cmd_key = dbconnection.CreateCommand();
 			// Only thumbnails with format 0 are read.
 			cmd_key.CommandText = "select record_id as ContactRecordID, data as ContactHeaderImageData\tfrom ABThumbnailImage where format = 0";
 			try
@@ -197,7 +197,7 @@ public class ContactAnalysis : SqliteAnalysis
 				dbconnection.Close();
 				continue;
 			}
-			SQLiteDataReader reader_key = cmd_key.ExecuteReader();
+			using SQLiteDataReader reader_key = cmd_key.ExecuteReader();
 			// Declared outside the row loop, so a row with an empty id reuses the previous row's
 			// id and is then dropped as a duplicate.
 			int contactRecordID = 0;

@@ -96,12 +96,18 @@ public class TSMediaAnalysis : SqliteAnalysis
                                 }
                             }
                             // Keyed by the parsed ID's string, so a missing or unparsable ID
-                            // becomes "0", and a second such row throws on the repeated key.
-                            m_links.Add(item.Id.ToString(), item);
+                            // becomes "0"; a repeated key keeps the first playlist, which then
+                            // also gets the later one's media.
+                            if (!m_links.ContainsKey(item.Id.ToString()))
+                            {
+                                m_links.Add(item.Id.ToString(), item);
+                            }
 
 
                         } while (reader.Read());
                     }
+                    reader.Close();
+                    selectCmd.Dispose();
 
                     selectCmd = conn.CreateCommand();
                     selectCmd.CommandText = "select MediaID, PlayListID from PlayListAsset";
@@ -167,6 +173,9 @@ public class TSMediaAnalysis : SqliteAnalysis
 
                         } while (reader.Read());
                     }
+                    reader.Close();
+                    selectCmd.Dispose();
+                    conn.Close();
                 }
                 
             }

@@ -98,15 +98,19 @@ public class TSPhotoBackupAnalysis : SqliteAnalysis
                                     item.AlbumType = (PhotoAlbumType)(int)type;
                                 }
                             }
-                            // Keyed by UUID because AlbumAsset links photos by album UUID. A
-                            // repeated UUID throws, and a row with no UUID uses a null key, which
-                            // also throws.
-                            m_links.Add(item.AlbumUUID, item);
+                            // Keyed by UUID because AlbumAsset links photos by album UUID. A row
+                            // with no UUID can hold no photo and is skipped; a repeated UUID keeps
+                            // the first album, which then also gets the later one's photos.
+                            if (null != item.AlbumUUID && !m_links.ContainsKey(item.AlbumUUID))
+                            {
+                                m_links.Add(item.AlbumUUID, item);
+                            }
 
 
                         } while (reader.Read());
                     }
                     reader.Close();
+                    selectCmd.Dispose();
 
                     selectCmd = conn.CreateCommand();
                     selectCmd.CommandText = "select AlbumUUID, PhotoID from AlbumAsset";
@@ -172,6 +176,8 @@ public class TSPhotoBackupAnalysis : SqliteAnalysis
                         } while (reader.Read());
                     }
                     reader.Close();
+                    selectCmd.Dispose();
+                    conn.Close();
                 }
 
             }

@@ -163,9 +163,8 @@ namespace iOSBackupAnalysis
             var thread = this.m_thread;
             if(null != thread)
             {
-                // Only the Running state counts; a thread that is blocked or sleeping reports not
-                // analysing.
-                if (thread.ThreadState == ThreadState.Running)
+                // A worker that is blocked or sleeping is still analysing until its thread ends.
+                if (thread.IsAlive)
                 {
                     return true;
                 }

@@ -389,12 +389,12 @@ namespace iOSBackupAnalysis
 			{
 				string strSql = @"select name from sqlite_master where type=""table""";
 
-				var command = conn.CreateCommand();
+				using var command = conn.CreateCommand();
 				command.CommandText = strSql;
 				// This runs the query once on its own before the reader runs it again.
 				command.ExecuteNonQuery();
 
-				SQLiteDataReader reader = command.ExecuteReader();
+				using SQLiteDataReader reader = command.ExecuteReader();
 				// The query returns one column per row: each table is examined until one holds "ASSETS".
 				while ( reader.Read() )
 				{
@@ -449,12 +449,12 @@ namespace iOSBackupAnalysis
 			{				
 				string strSql = string.Format(@"select * from {0}", QuoteIdentifier(assetsName));
 
-				var command = conn.CreateCommand();
+				using var command = conn.CreateCommand();
 				command.CommandText = strSql;
 				command.ExecuteNonQuery();
 
 				String nameResult = "";
-				SQLiteDataReader reader = command.ExecuteReader();
+				using SQLiteDataReader reader = command.ExecuteReader();
 				if ( reader.Read() )
 				{
 					int index = 0;
@@ -504,12 +504,12 @@ namespace iOSBackupAnalysis
 			{				
 				string strSql = string.Format(@"select * from {0}", QuoteIdentifier(assetsName));
 
-				var command = conn.CreateCommand();
+				using var command = conn.CreateCommand();
 				command.CommandText = strSql;
 				command.ExecuteNonQuery();
 
 				String nameResult = "";
-				SQLiteDataReader reader = command.ExecuteReader();
+				using SQLiteDataReader reader = command.ExecuteReader();
 				if ( reader.Read() )
 				{
 					int index = 0;
@@ -602,11 +602,11 @@ namespace iOSBackupAnalysis
 				// With an empty or null column name the quoted identifier is "", which SQLite
 				// reads as a string literal, so the query returns nothing useful.
 				string strSql = string.Format(@"select distinct({0}), ZGENERICALBUM.[ZTITLE], ZUUID from {1}  left join ZGENERICALBUM where {0} = ZGENERICALBUM.[Z_PK]", QuoteIdentifier(albumField), QuoteIdentifier(assetsField));
-				var command = conn.CreateCommand();
+				using var command = conn.CreateCommand();
 				command.CommandText = strSql;
 				command.ExecuteNonQuery();
 
-				SQLiteDataReader reader = command.ExecuteReader();
+				using SQLiteDataReader reader = command.ExecuteReader();
 				if ( reader.Read() )
 				{
 					do 
@@ -681,11 +681,11 @@ namespace iOSBackupAnalysis
 			try
 			{
 				string strSql = string.Format(@"select {0}, ZGENERICALBUM.[ZTITLE], ZGENERICALBUM.ZKIND, {1} from {2} left join ZGENERICALBUM where {0} = ZGENERICALBUM.[Z_PK]", QuoteIdentifier(albumField), QuoteIdentifier(assetsTableName), QuoteIdentifier(tableName));
-				var command = conn.CreateCommand();
+				using var command = conn.CreateCommand();
 				command.CommandText = strSql;
 				command.ExecuteNonQuery();
 
-				SQLiteDataReader reader = command.ExecuteReader();
+				using SQLiteDataReader reader = command.ExecuteReader();
 				if ( reader.Read() )
 				{
 					do 

@@ -40,7 +40,7 @@ namespace iOSBackupAnalysis
             csb.DataSource = name;
             connection1.ConnectionString = csb.ToString();
             connection1.Open();
-            var command1 = connection1.CreateCommand();
+            using var command1 = connection1.CreateCommand();
             command1.CommandText = sql;
             //捕获异常执行
             try
@@ -136,12 +136,12 @@ namespace iOSBackupAnalysis
                     // is handed to ProcessSqlReader, and the rest are skipped.
                     for (int j = 0; j < m_dbAnalyse.Count && !m_stopThread; ++j)
                     {
-                        var connection1 = new SQLiteConnection();
+                        using var connection1 = new SQLiteConnection();
                         var csb = new SQLiteConnectionStringBuilder();
                         csb.DataSource = dbname;
                         connection1.ConnectionString = csb.ToString();
                         connection1.Open();
-                        var command1 = connection1.CreateCommand();
+                        using var command1 = connection1.CreateCommand();
                         command1.CommandText = m_dbAnalyse[j];
                         //捕获异常执行
                         try
@@ -154,7 +154,8 @@ namespace iOSBackupAnalysis
                             continue;
                         }
 
-                        var reader = command1.ExecuteReader();
+                        // Disposed at the end of this pass even when ProcessSqlReader throws.
+                        using var reader = command1.ExecuteReader();
                         ProcessSqlReader(reader);
                         reader.Close();
                         connection1.Close();

@@ -19,21 +19,16 @@ namespace iOSBackupAnalysis
             if (null != fn && File.Exists(fn) && null != callback)
             {
                 this.m_stopDecode = false;
-                SQLiteDataReader reader;
                 int i;
-                SQLiteConnection connection1;
-                SQLiteConnection connection2 = new SQLiteConnection();
-                SQLiteCommand command1;
-                SQLiteCommand command2;
+                using SQLiteConnection connection2 = new SQLiteConnection();
                 SQLiteConnectionStringBuilder csb;
                 SQLiteConnectionStringBuilder csb2 = new SQLiteConnectionStringBuilder();
-                SQLiteDataReader reader2;
                 UInt64 count = 0;
                 csb2.DataSource = fn;
                 connection2.ConnectionString = csb2.ToString();
                 connection2.Open();
 
-                command2 = connection2.CreateCommand();
+                using SQLiteCommand command2 = connection2.CreateCommand();
                 // Only rows with flags = 1 are counted and read. This count is the total passed to
                 // the callback.
                 command2.CommandText = "select count(*) as total from Files where flags = 1";
@@ -50,17 +45,17 @@ namespace iOSBackupAnalysis
                     return;
                 }
 
-                reader2 = command2.ExecuteReader();
+                using SQLiteDataReader reader2 = command2.ExecuteReader();
                 reader2.Read();
                 UInt64 total = (UInt64)reader2.GetInt32(0);
                 connection2.Close();
 
-                connection1 = new SQLiteConnection();
+                using SQLiteConnection connection1 = new SQLiteConnection();
                 csb = new SQLiteConnectionStringBuilder();
                 csb.DataSource = fn;
                 connection1.ConnectionString = csb.ToString();
                 connection1.Open();
-                command1 = connection1.CreateCommand();
+                using SQLiteCommand command1 = connection1.CreateCommand();
                 command1.CommandText = "select * from Files where flags = 1";
                 //捕获异常
                 try
@@ -73,7 +68,7 @@ namespace iOSBackupAnalysis
                     return;
                 }
 
-                reader = command1.ExecuteReader();
+                using SQLiteDataReader reader = command1.ExecuteReader();
 
                 // An empty result means the callback is never called.
                 if (reader.Read())
