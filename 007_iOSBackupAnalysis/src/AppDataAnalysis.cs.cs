@@ -210,7 +210,7 @@ public class AppDataAnalysis : DataAnalysisBase, IMbdbDecodeCallback
 				int num2 = num + 1;
 				if (num2 < domain.Length)
 				{
-					domain.Substring(num2);
+					result = domain.Substring(num2);
 				}
 			}
 			return result;

@@ -219,7 +219,7 @@ public class ContactAnalysis : SqliteAnalysis
 						}
 						else if ("ContactHeaderImageData" == columnName)
 						{
-							contactHeaderImageData = (byte[])reader_key.GetValue(n);
+							contactHeaderImageData = reader_key.GetValue(n) as byte[];
 						}
 					}
 

@@ -20,9 +20,7 @@ public class VoiceMailAnalysis : SqliteAnalysis
 		{
 			m_analysisType = RestoreOptionType.RO_VoiceMail;
 			m_dbAnalyse.Add("select ROWID, date as datetime, duration, sender from voicemail order by date");
-			// This counts distinct senders, not rows, so the total can be less than the number of
-			// voicemails.
-			m_calcCount.Add("select count(distinct(sender)) from voicemail");
+			m_calcCount.Add("select count(ROWID) from voicemail");
 			flag = true;
 		}
 		finally

@@ -238,10 +238,10 @@ namespace iOSBackupAnalysis
                     }
                     else
                     {
-                        // Removes the last two characters, e.g. the two-character hash folder, to
-                        // reach the parent.
-                        var base2Path = fullpath.Substring(0, fullpath.Length - 2);
-                        if (File.Exists(base2Path + "Info.plist"))
+                        // Removes the last three characters, the two-character hash folder and its
+                        // separator, to reach the parent.
+                        var base2Path = fullpath.Substring(0, fullpath.Length - 3);
+                        if (File.Exists(Path.Combine(base2Path, "Info.plist")))
                         {
                             m_isInSubFolder = true;
                             m_backupPath = base2Path;
