@@ -122,7 +122,7 @@ namespace FeedbackCommon.Helpers
             }
 
             // With copy set, files are staged under filesPath\logFile, zipped from there, and the
-            // staging folder is deleted afterwards.
+            // staging folder is deleted afterwards, also when zipping fails; a failure is rethrown.
             if (copy)
             {
                 DirectoryInfo di = new DirectoryInfo(filesPath);
@@ -163,15 +163,18 @@ namespace FeedbackCommon.Helpers
                     s.Finish();
                     s.Close();
                 }
-
-                if (copy)
-                {
-                    Directory.Delete(filesPath, true);
-                }
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Exception during processing {0}", ex);
+                throw;
+            }
+            finally
+            {
+                if (copy)
+                {
+                    Directory.Delete(filesPath, true);
+                }
             }
         }
 

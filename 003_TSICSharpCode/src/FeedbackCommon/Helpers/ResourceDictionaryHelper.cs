@@ -44,8 +44,7 @@ namespace FeedbackCommon.Helpers
         }
 
         /// <summary>
-        /// Set only after Init runs to its end, so a throw from LoadFromTSConfig leaves it false
-        /// and the next call to Init retries everything.
+        /// Set once Init has run; a step that failed is logged and not retried.
         /// </summary>
         static bool _isInit = false;
 
@@ -263,7 +262,16 @@ namespace FeedbackCommon.Helpers
                 LogHelper.WriteLog("InitResourceAssets exception:" + ex.Message + " ");
             }
 
-            LoadFromTSConfig();
+            // A missing or unreadable settings file is logged and the default theme values stay, so
+            // the exception never leaves the static constructor.
+            try
+            {
+                LoadFromTSConfig();
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog("LoadFromTSConfig exception:" + ex.Message + " ");
+            }
 
             _isInit = true;
         }
@@ -273,8 +281,7 @@ namespace FeedbackCommon.Helpers
             string jsonPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TSConfig.json");
             if (!File.Exists(jsonPath))
             {
-                // This throw is not caught in Init, so the exception leaves the static constructor
-                // and _isInit stays false.
+                // Init catches and logs this throw.
                 throw new Exception("TSConfig.json 配置文件不存在");
             }
 
