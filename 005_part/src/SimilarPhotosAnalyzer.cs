@@ -50,10 +50,13 @@ class SimilarPhotosAnalyzer : ISimilarPhotosAnalyzer, IDisposable
     }
     public static ISimilarPhotosAnalyzer GetInstance()
     {
+        // Under the lock, so two first callers cannot each create an analyzer.
+        Monitor.Enter(m_pObjectLock);
         if (null == m_Instance)
         {
             m_Instance = new SimilarPhotosAnalyzer();
         }
+        Monitor.Exit(m_pObjectLock);
 
         return m_Instance;
     }

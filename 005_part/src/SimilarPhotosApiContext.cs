@@ -21,6 +21,7 @@ public class SimilarPhotosApiContext : ISimilarPhotosContext, IDisposable
 
     private void ReleaseManagedResources()
     {
+        m_pSimilarPhotosAnalyzerLock.Close();
     }
 
     protected virtual void Dispose(Boolean bDisposing)

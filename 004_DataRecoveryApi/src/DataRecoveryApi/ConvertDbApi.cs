@@ -13,6 +13,7 @@ namespace DataRecoveryApi
         public unsafe int StartConvertDb(ConvertDbParam param)
         {
             // Only SMS conversion is handled; every other type does nothing and still returns 0.
+            int result = 0;
             switch (param.GetType())
             {
                 case euRestroeType.eu_RestroeSMS:
@@ -20,16 +21,15 @@ namespace DataRecoveryApi
                         // The native parameter block is released right after the call; a throw
                         // from RestoreSms would skip the release.
                         TSRestoreParams* wp7RestoreInfo = param.CreateTSParam();
-                        Module1.RestoreSms(wp7RestoreInfo);
+                        result = Module1.RestoreSms(wp7RestoreInfo);
                         param.DestoryTSParam(wp7RestoreInfo);
                     }
                     break;
                 default:
                     break;
             }
-            // Always 0, so a failed native restore is not reported here, unlike the private
-            // RestoreSms.
-            return 0;
+            // The native result of the SMS restore, as the private RestoreSms returns it.
+            return result;
         }
 
         public void StopConvertDb()
